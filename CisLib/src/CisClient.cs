@@ -8,8 +8,7 @@ namespace CisLib
         ///</summary>
         public static string GetCisProductInstallPath() {
             RegistryUtils registryUtils = new RegistryUtils();
-            string installationPath =  registryUtils.readRegistryKey(CisStrings.RegistryInstallDirPath, "InstallDir");
-            return installationPath;
+            return registryUtils.readRegistryKey(CisStrings.RegistryInstallDirPath, "InstallDir");
         }
 
         public static string GetOverlayIconPath() {

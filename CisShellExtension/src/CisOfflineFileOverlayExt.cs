@@ -33,9 +33,7 @@ namespace CisShellExtension
             try
             {
 
-                bool isTierFile = CisOfflineFileOverlayExt.isTierFile(path);
-
-                if (isTierFile)
+                if (isTierFile(path))
                 {
                     result = 0;
                 }
@@ -48,10 +46,7 @@ namespace CisShellExtension
         public int GetOverlayInfo(IntPtr iconFileBuffer, int iconFileBufferSize, out int iconIndex, out uint flags)
         {
             System.Diagnostics.Debug.WriteLine("GetOverlayInfo");
-            string iconsLocation = CisClient.GetOverlayIconPath();
-
-
-            string iconLocation = Path.Combine(iconsLocation, CisStrings.FileOfflineStatusIcon);
+            string iconLocation = Path.Combine(CisClient.GetOverlayIconPath(), CisStrings.FileOfflineStatusIcon);
 
             byte[] unicodeBytes = Encoding.Unicode.GetBytes(iconLocation);
 
@@ -100,8 +95,7 @@ namespace CisShellExtension
         public static void Unregister(Type t)
         {
             // Remove the subkey created above.
-            Microsoft.Win32.Registry.LocalMachine.
-                           DeleteSubKeyTree("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\ShellIconOverlayIdentifiers\\   1" + t.Name);
+            Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\ShellIconOverlayIdentifiers\\   1" + t.Name);
 
             // Notify the shell about the update.
             ShellInterop.SHChangeNotify(SHCNE_ASSOCCHANGED, 0, IntPtr.Zero, IntPtr.Zero);
@@ -112,7 +106,7 @@ namespace CisShellExtension
             System.Diagnostics.Debug.WriteLine("isTierFile: " + path);
             bool isTierFile = false;
 
-            string target = null;
+            string target;
 
             if (path.StartsWith("\\"))
             {
@@ -127,8 +121,7 @@ namespace CisShellExtension
             System.Diagnostics.Debug.WriteLine(target);
             try
             {
-                SafeFileHandle fileHandle = null;
-                fileHandle = CreateFile(target, 0x80, 0, System.IntPtr.Zero, 3, 0, System.IntPtr.Zero);
+                SafeFileHandle fileHandle = CreateFile(target, 0x80, 0, System.IntPtr.Zero, 3, 0, System.IntPtr.Zero);
 
                 if (!fileHandle.IsInvalid)
                 {
