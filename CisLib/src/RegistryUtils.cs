@@ -82,17 +82,17 @@ namespace CisLib
                RegistryKey root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
                try
                {
-                   RegistryKey key1 = root.OpenSubKey(keyPath,
+                   RegistryKey subKey = root.OpenSubKey(keyPath,
                        RegistryKeyPermissionCheck.ReadWriteSubTree);
-                   if (key1 != null)
+                   if (subKey != null)
                    {
                        try
                        {
-                           key1.CreateSubKey(newKey);
+                           subKey.CreateSubKey(newKey);
                        }
                        finally
                        {
-                           key1.Close();
+                           subKey.Close();
                        }
                    }
                }
@@ -106,17 +106,17 @@ namespace CisLib
             RegistryKey root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
             try
             {
-                RegistryKey key1 = root.OpenSubKey(keyPath,
+                RegistryKey subKey = root.OpenSubKey(keyPath,
                     RegistryKeyPermissionCheck.ReadWriteSubTree);
-                if (key1 != null)
+                if (subKey != null)
                 {
                     try
                     {
-                        key1.SetValue(key, value, RegistryValueKind.String);
+                        subKey.SetValue(key, value, RegistryValueKind.String);
                     }
                     finally
                     {
-                        key1.Close();
+                        subKey.Close();
                     }
                 }
             }
@@ -132,17 +132,17 @@ namespace CisLib
             RegistryKey root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
             try
             {
-                RegistryKey key1 = root.OpenSubKey(keyPath,
+                RegistryKey subKey = root.OpenSubKey(keyPath,
                     RegistryKeyPermissionCheck.ReadWriteSubTree);
-                if (key1 != null)
+                if (subKey != null)
                 {
                     try
                     {
-                        key1.SetValue(key, value, RegistryValueKind.DWord);
+                        subKey.SetValue(key, value, RegistryValueKind.DWord);
                     }
                     finally
                     {
-                        key1.Close();
+                        subKey.Close();
                     }
                 }
             }
@@ -159,16 +159,16 @@ namespace CisLib
             RegistryKey root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
             try
             {
-                RegistryKey key1 = root.OpenSubKey(keyPath);
-                if (key1 != null)
+                RegistryKey subKey = root.OpenSubKey(keyPath);
+                if (subKey != null)
                 {
                     try
                     {
-                        val = (string)key1.GetValue(key);
+                        val = (string)subKey.GetValue(key);
                     }
                     finally
                     {
-                        key1.Close();
+                        subKey.Close();
                     }
                 }
             }
@@ -186,11 +186,11 @@ namespace CisLib
             RegistryKey root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
             try
             {
-                RegistryKey key1 = root.OpenSubKey(keyPath, RegistryKeyPermissionCheck.ReadSubTree);
-                if (key1 != null)
+                RegistryKey subKey = root.OpenSubKey(keyPath, RegistryKeyPermissionCheck.ReadSubTree);
+                if (subKey != null)
                 {
                     retVal = true;
-                    key1.Close();
+                    subKey.Close();
                 }
             }
             finally
